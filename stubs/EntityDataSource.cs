@@ -1,0 +1,21 @@
+// Stand-in for EntityDataSource of System.Web.Entity, which Mono lacks: an SqlDataSource on the table
+// EntitySetName that runs the Entity SQL of Select and Where, without their "it." names, as plain SQL.
+namespace System.Web.UI.WebControls
+{
+    public class EntityDataSource : SqlDataSource
+    {
+        String entitySetName, select = "*", where = String.Empty;
+
+        public String EntitySetName { get { return entitySetName; } set { entitySetName = value; SetSelectCommand(); } }
+        public new String Select { get { return select; } set { select = value; SetSelectCommand(); } }
+        public String Where { get { return where; } set { where = value; SetSelectCommand(); } }
+
+        [PersistenceMode(PersistenceMode.InnerProperty)]
+        public ParameterCollection WhereParameters { get { return SelectParameters; } }
+
+        void SetSelectCommand()
+        {
+            SelectCommand = ("SELECT " + select + " FROM " + entitySetName + (where.Length > 0 ? " WHERE " + where : "")).Replace("it.", "");
+        }
+    }
+}
