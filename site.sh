@@ -7,6 +7,7 @@ command -v fastcgi-mono-server4 nginx mariadbd >/dev/null ||
   (apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-fastcgi-server4 nginx-light mariadb-server)
 service mariadb start >/dev/null
 mysql < src/dbo.sql
+cp stubs/MainPage.aspx $APP/
 dotnet build -c Release -v q --nologo
 pkill -f fastcgi-mono-server4 || true
 nohup fastcgi-mono-server4 /applications=/:$APP /socket=tcp:127.0.0.1:9000 >/tmp/fastcgi-mono.log 2>&1 &

@@ -1,20 +1,15 @@
-// Stand-in for DevExpress's ASP.NET controls (commercial, served by no registry here): only the members
-// that ECR_PosInvoQuery and its markup use, built on ASP.NET's own controls. The .xls goes through NPOI.
+// Stand-in for DevExpress's ASP.NET controls (commercial, served by no registry here): the members that
+// ECR_PosInvoQuery and its markup use, on ASP.NET's own controls; the .xls is written by NPOI.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Drawing;
-using System.Globalization;
 using System.IO;
-using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using DevExpress.Web.ASPxGridView;
-using NPOI.HSSF.UserModel;
-using NPOI.SS.UserModel;
 
 namespace DevExpress.Web.ASPxEditors
 {
@@ -24,11 +19,7 @@ namespace DevExpress.Web.ASPxEditors
 
     public class ASPxDateEdit : TextBox
     {
-        public DateTime Date
-        {
-            get { return DateTime.Parse(Text, CultureInfo.InvariantCulture); }
-            set { Text = value.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture); }
-        }
+        public DateTime Date { set { Text = value.ToString("yyyy'/'MM'/'dd"); } }
     }
 
     public class ASPxComboBox : DropDownList
@@ -48,7 +39,7 @@ namespace DevExpress.Web.ASPxTabControl
 {
     public class ASPxPageControl : Panel
     {
-        public int ActiveTabIndex { get; set; }
+        public int ActiveTabIndex;
     }
 }
 
@@ -56,92 +47,45 @@ namespace DevExpress.Web.ASPxGridView
 {
     public enum GridViewRowType { Header, Data }
 
-    public class GridViewDataColumnSettings
-    {
-        public bool AllowHeaderFilter { get; set; }
-    }
+    public class GridViewDataColumnSettings { public bool AllowHeaderFilter { get; set; } }
 
-    public class ASPxGridViewBehaviorSettings
-    {
-        public bool AllowFocusedRow { get; set; }
-    }
+    public class ASPxGridViewBehaviorSettings { public bool AllowFocusedRow { get; set; } }
 
-    public class GridViewTemplates
-    {
-        [PersistenceMode(PersistenceMode.InnerProperty)]
-        public ITemplate DetailRow { get; set; }
-    }
+    public class GridViewTemplates { public ITemplate DetailRow { get; set; } }
 
     public class GridViewDataColumn
     {
         public String FieldName { get; set; }
         public String Caption { get; set; }
         public GridViewDataColumnSettings Settings { get; } = new GridViewDataColumnSettings();
-        [PersistenceMode(PersistenceMode.InnerProperty)]
         public ITemplate DataItemTemplate { get; set; }
     }
 
-    public class GridViewTableCell : TableCell, INamingContainer { }
+    public class ASPxGridViewTableRowEventArgs : EventArgs { public GridViewRowType RowType; public object KeyValue; public TableRow Row; }
 
-    public class ASPxGridViewTableRowEventArgs : EventArgs
-    {
-        public ASPxGridViewTableRowEventArgs(GridViewRowType rowType, object keyValue, TableRow row)
-        {
-            RowType = rowType;
-            KeyValue = keyValue;
-            Row = row;
-        }
-        public GridViewRowType RowType { get; }
-        public object KeyValue { get; }
-        public TableRow Row { get; }
-    }
+    public class ASPxGridViewTableDataCellEventArgs : EventArgs { public GridViewDataColumn DataColumn; public int VisibleIndex; public object CellValue; }
 
-    public class ASPxGridViewTableDataCellEventArgs : EventArgs
-    {
-        public ASPxGridViewTableDataCellEventArgs(GridViewDataColumn dataColumn, int visibleIndex, object cellValue)
-        {
-            DataColumn = dataColumn;
-            VisibleIndex = visibleIndex;
-            CellValue = cellValue;
-        }
-        public GridViewDataColumn DataColumn { get; }
-        public int VisibleIndex { get; }
-        public object CellValue { get; }
-    }
-
-    public class ASPxGridViewDetailRowEventArgs : EventArgs
-    {
-        public ASPxGridViewDetailRowEventArgs(int visibleIndex) { VisibleIndex = visibleIndex; }
-        public int VisibleIndex { get; }
-    }
-
-    public class FilterValue
-    {
-        public String DisplayText { get; set; }
-        public String Query { get; set; }
-    }
-
-    public class ASPxGridViewHeaderFilterEventArgs : EventArgs
-    {
-        public ASPxGridViewHeaderFilterEventArgs(GridViewDataColumn column) { Column = column; }
-        public GridViewDataColumn Column { get; }
-        public List<FilterValue> Values { get; } = new List<FilterValue>();
-        // value is what DevExpress filters on when query is empty; the page always gives the query.
-        public void AddValue(String displayText, String value, String query)
-        {
-            Values.Add(new FilterValue { DisplayText = displayText, Query = query });
-        }
-    }
+    public class ASPxGridViewDetailRowEventArgs : EventArgs { public int VisibleIndex; }
 
     public class ASPxGridViewCustomButtonCallbackEventArgs : EventArgs { }
 
-    // A table of the bound rows, kept in ViewState; a "+" before a row shows Templates.DetailRow under it,
-    // and a header filter is a <select> posted under the grid's UniqueID that filters as DataView.RowFilter.
+    public class ASPxGridViewHeaderFilterEventArgs : EventArgs
+    {
+        public GridViewDataColumn Column;
+        public List<String[]> Values = new List<String[]>();
+        // value is what DevExpress filters on when query is empty: the page always gives the query.
+        public void AddValue(String displayText, String value, String query) { Values.Add(new[] { displayText, query }); }
+    }
+
+    public class GridViewCell : TableCell, INamingContainer { }
+
+    // The bound rows are kept in ViewState; "+" before a row shows Templates.DetailRow under it; a header
+    // filter is a <select> posted under the grid's UniqueID, filtering as DataView.RowFilter.
     public class ASPxGridView : DataBoundControl, INamingContainer, IPostBackDataHandler
     {
         List<TableRow> rows = new List<TableRow>();
         Dictionary<GridViewDataColumn, LiteralControl> filters = new Dictionary<GridViewDataColumn, LiteralControl>();
-        String filter = String.Empty;
+        String filter = "";
         bool rendered;
 
         public String KeyFieldName { get; set; }
@@ -150,50 +94,32 @@ namespace DevExpress.Web.ASPxGridView
         [PersistenceMode(PersistenceMode.InnerProperty)]
         public GridViewTemplates Templates { get; } = new GridViewTemplates();
         public ASPxGridViewBehaviorSettings SettingsBehavior { get; } = new ASPxGridViewBehaviorSettings();
-
-        public int FocusedRowIndex
-        {
-            get { return (int)(ViewState["FocusedRowIndex"] ?? -1); }
-            set { ViewState["FocusedRowIndex"] = value; }
-        }
-
-        int ExpandedRowIndex
-        {
-            get { return (int)(ViewState["ExpandedRowIndex"] ?? -1); }
-            set { ViewState["ExpandedRowIndex"] = value; }
-        }
-
+        public int FocusedRowIndex { get { return (int)(ViewState["Focused"] ?? -1); } set { ViewState["Focused"] = value; } }
+        int ExpandedRowIndex { get { return (int)(ViewState["Expanded"] ?? -1); } set { ViewState["Expanded"] = value; } }
         internal DataTable Data { get { return (DataTable)ViewState["Data"]; } }
 
-        public event EventHandler<ASPxGridViewTableRowEventArgs> HtmlRowCreated;
-        public event EventHandler<ASPxGridViewTableRowEventArgs> HtmlRowPrepared;
+        public event EventHandler<ASPxGridViewTableRowEventArgs> HtmlRowCreated, HtmlRowPrepared;
         public event EventHandler<ASPxGridViewTableDataCellEventArgs> HtmlDataCellPrepared;
         public event EventHandler<ASPxGridViewDetailRowEventArgs> DetailRowExpandedChanged;
         public event EventHandler<ASPxGridViewHeaderFilterEventArgs> HeaderFilterFillItems;
 
         public object GetRowValues(int visibleIndex, params String[] fieldNames)
         {
-            return Values(Data.Rows[visibleIndex], fieldNames);
+            DataRow row = Data.Rows[visibleIndex];
+            return fieldNames.Length == 1 ? row[fieldNames[0]] : Array.ConvertAll(fieldNames, name => row[name]);
         }
 
         public object GetRowValuesByKeyValue(object keyValue, params String[] fieldNames)
         {
             foreach (DataRow row in Data.Rows)
                 if (row[KeyFieldName].Equals(keyValue))
-                    return Values(row, fieldNames);
+                    return GetRowValues(Data.Rows.IndexOf(row), fieldNames);
             return null;
-        }
-
-        static object Values(DataRow row, String[] fieldNames)
-        {
-            if (fieldNames.Length == 1)
-                return row[fieldNames[0]];
-            return Array.ConvertAll(fieldNames, name => row[name]);
         }
 
         public Control FindRowCellTemplateControl(int visibleIndex, GridViewDataColumn column, String id)
         {
-            return rows[visibleIndex].Cells[Columns.IndexOf(column) + (Templates.DetailRow == null ? 0 : 1)].FindControl(id);
+            return rows[visibleIndex].Cells[Columns.IndexOf(column) + 1].FindControl(id);
         }
 
         protected override void PerformDataBinding(IEnumerable data)
@@ -215,58 +141,48 @@ namespace DevExpress.Web.ASPxGridView
 
         void CreateRows(bool dataBinding)
         {
-            bool detail = Templates.DetailRow != null;
             Table table = new Table();
             table.GridLines = GridLines.Both;
             Controls.Add(table);
             rows.Clear();
             filters.Clear();
-            TableRow header = new TableRow();
-            table.Rows.Add(header);
-            if (detail)
-                header.Cells.Add(new TableHeaderCell());
+            TableRow tr = AddRow(table, GridViewRowType.Header, null);
             foreach (GridViewDataColumn column in Columns)
             {
-                TableHeaderCell cell = new TableHeaderCell();
-                header.Cells.Add(cell);
-                cell.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(column.Caption)));
+                tr.Cells.Add(new TableHeaderCell());
+                tr.Cells[tr.Cells.Count - 1].Controls.Add(new LiteralControl(column.Caption));
                 if (column.Settings.AllowHeaderFilter)
-                    cell.Controls.Add(filters[column] = new LiteralControl());
+                    tr.Cells[tr.Cells.Count - 1].Controls.Add(filters[column] = new LiteralControl());
             }
-            RaiseRowEvents(new ASPxGridViewTableRowEventArgs(GridViewRowType.Header, null, header));
-
             for (int i = 0; i < Data.Rows.Count; i++)
             {
                 DataRow row = Data.Rows[i];
-                TableRow tr = new TableRow();
-                table.Rows.Add(tr);
-                rows.Add(tr);
-                if (detail)
+                rows.Add(tr = AddRow(table, GridViewRowType.Data, row[KeyFieldName]));
+                if (Templates.DetailRow != null)
                 {
                     LinkButton expand = new LinkButton();
                     expand.Text = i == ExpandedRowIndex ? "-" : "+";
-                    expand.CommandName = "ExpandRow";
                     expand.CommandArgument = i.ToString();
-                    tr.Cells.Add(new TableCell());
                     tr.Cells[0].Controls.Add(expand);
                 }
                 foreach (GridViewDataColumn column in Columns)
                 {
-                    GridViewTableCell cell = new GridViewTableCell();
+                    GridViewCell cell = new GridViewCell();
                     tr.Cells.Add(cell);
                     if (column.DataItemTemplate != null)
                         column.DataItemTemplate.InstantiateIn(cell);
                     else
                         cell.Text = HttpUtility.HtmlEncode(row[column.FieldName]);
                     if (HtmlDataCellPrepared != null)
-                        HtmlDataCellPrepared(this, new ASPxGridViewTableDataCellEventArgs(column, i, row[column.FieldName]));
+                        HtmlDataCellPrepared(this, new ASPxGridViewTableDataCellEventArgs { DataColumn = column, VisibleIndex = i, CellValue = row[column.FieldName] });
                 }
                 if (SettingsBehavior.AllowFocusedRow && i == FocusedRowIndex)
                     tr.BackColor = Color.LightSkyBlue;
-                RaiseRowEvents(new ASPxGridViewTableRowEventArgs(GridViewRowType.Data, row[KeyFieldName], tr));
-                if (detail && i == ExpandedRowIndex)
+                if (HtmlRowPrepared != null)
+                    HtmlRowPrepared(this, new ASPxGridViewTableRowEventArgs { RowType = GridViewRowType.Data, KeyValue = row[KeyFieldName], Row = tr });
+                if (Templates.DetailRow != null && i == ExpandedRowIndex)
                 {
-                    GridViewTableCell cell = new GridViewTableCell();
+                    GridViewCell cell = new GridViewCell();
                     cell.ColumnSpan = Columns.Count + 1;
                     table.Rows.Add(new TableRow());
                     table.Rows[table.Rows.Count - 1].Cells.Add(cell);
@@ -277,26 +193,25 @@ namespace DevExpress.Web.ASPxGridView
             }
         }
 
-        void RaiseRowEvents(ASPxGridViewTableRowEventArgs e)
+        TableRow AddRow(Table table, GridViewRowType rowType, object keyValue)
         {
+            TableRow tr = new TableRow();
+            table.Rows.Add(tr);
+            tr.Cells.Add(new TableCell());
             if (HtmlRowCreated != null)
-                HtmlRowCreated(this, e);
-            if (HtmlRowPrepared != null)
-                HtmlRowPrepared(this, e);
+                HtmlRowCreated(this, new ASPxGridViewTableRowEventArgs { RowType = rowType, KeyValue = keyValue, Row = tr });
+            return tr;
         }
 
-        protected override bool OnBubbleEvent(object source, EventArgs args)
+        protected override bool OnBubbleEvent(object source, EventArgs e)
         {
-            CommandEventArgs e = args as CommandEventArgs;
-            if (e == null || e.CommandName != "ExpandRow")
+            if (!(source is LinkButton))
                 return false;
-            int index = Convert.ToInt32(e.CommandArgument);
+            int index = Convert.ToInt32(((LinkButton)source).CommandArgument);
             ExpandedRowIndex = ExpandedRowIndex == index ? -1 : index;
             if (DetailRowExpandedChanged != null)
-                DetailRowExpandedChanged(this, new ASPxGridViewDetailRowEventArgs(index));
-            Controls.Clear();
-            ClearChildViewState();
-            CreateRows(true);
+                DetailRowExpandedChanged(this, new ASPxGridViewDetailRowEventArgs { VisibleIndex = index });
+            PerformDataBinding(new DataView(Data));
             return true;
         }
 
@@ -321,14 +236,14 @@ namespace DevExpress.Web.ASPxGridView
             rendered = true;
             foreach (KeyValuePair<GridViewDataColumn, LiteralControl> item in filters)
             {
-                ASPxGridViewHeaderFilterEventArgs e = new ASPxGridViewHeaderFilterEventArgs(item.Key);
+                ASPxGridViewHeaderFilterEventArgs e = new ASPxGridViewHeaderFilterEventArgs { Column = item.Key };
                 if (HeaderFilterFillItems != null)
                     HeaderFilterFillItems(this, e);
-                StringBuilder select = new StringBuilder("<select name=\"" + UniqueID + "\" onchange=\"this.form.submit()\"><option value=\"\">(全部)</option>");
-                foreach (FilterValue value in e.Values)
-                    select.AppendFormat("<option value=\"{0}\"{1}>{2}</option>", HttpUtility.HtmlAttributeEncode(value.Query),
-                        value.Query == filter ? " selected" : "", HttpUtility.HtmlEncode(value.DisplayText));
-                item.Value.Text = select + "</select>";
+                item.Value.Text = "<select name=\"" + UniqueID + "\" onchange=\"this.form.submit()\"><option value=\"\">(全部)</option>";
+                foreach (String[] value in e.Values)
+                    item.Value.Text += String.Format("<option value=\"{0}\"{1}>{2}</option>", HttpUtility.HtmlAttributeEncode(value[1]),
+                        value[1] == filter ? " selected" : "", HttpUtility.HtmlEncode(value[0]));
+                item.Value.Text += "</select>";
             }
             base.Render(writer);
         }
@@ -344,22 +259,17 @@ namespace DevExpress.Web.ASPxGridView.Export
         public void WriteXlsToResponse(String fileName, bool saveAsFile)
         {
             ASPxGridView grid = (ASPxGridView)NamingContainer.FindControl(GridViewID);
-            HSSFWorkbook book = new HSSFWorkbook();
-            ISheet sheet = book.CreateSheet(fileName.Length > 0 ? fileName : "Sheet1");
+            NPOI.HSSF.UserModel.HSSFWorkbook book = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            NPOI.SS.UserModel.ISheet sheet = book.CreateSheet();
             for (int r = -1; r < grid.Data.Rows.Count; r++)
-            {
-                IRow row = sheet.CreateRow(r + 1);
                 for (int c = 0; c < grid.Columns.Count; c++)
-                    row.CreateCell(c).SetCellValue(r < 0 ? grid.Columns[c].Caption : Convert.ToString(grid.Data.Rows[r][grid.Columns[c].FieldName]));
-            }
+                    (sheet.GetRow(r + 1) ?? sheet.CreateRow(r + 1)).CreateCell(c).SetCellValue(r < 0 ? grid.Columns[c].Caption : grid.Data.Rows[r][grid.Columns[c].FieldName].ToString());
             MemoryStream stream = new MemoryStream();
             book.Write(stream);
-            HttpResponse response = Context.Response;
-            response.Clear();
-            response.ContentType = "application/vnd.ms-excel";
-            response.AddHeader("Content-Disposition", (saveAsFile ? "attachment" : "inline") + "; filename*=UTF-8''" + Uri.EscapeDataString(fileName + ".xls"));
-            response.BinaryWrite(stream.ToArray());
-            response.End();
+            Page.Response.ContentType = "application/vnd.ms-excel";
+            Page.Response.AddHeader("Content-Disposition", (saveAsFile ? "attachment" : "inline") + "; filename*=UTF-8''" + Uri.EscapeDataString(fileName + ".xls"));
+            Page.Response.BinaryWrite(stream.ToArray());
+            Page.Response.End();
         }
     }
 }

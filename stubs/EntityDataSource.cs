@@ -6,6 +6,11 @@ namespace System.Web.UI.WebControls
     {
         String entitySetName, select = "*", where = String.Empty;
 
+        public EntityDataSource()
+        {
+            CancelSelectOnNullParameter = false;
+        }
+
         public String EntitySetName { get { return entitySetName; } set { entitySetName = value; SetSelectCommand(); } }
         public new String Select { get { return select; } set { select = value; SetSelectCommand(); } }
         public String Where { get { return where; } set { where = value; SetSelectCommand(); } }

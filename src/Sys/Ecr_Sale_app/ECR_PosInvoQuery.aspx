@@ -22,7 +22,6 @@
           <dx:GridViewDataColumn FieldName="SYS_DATE" Caption="營業日" />
           <dx:GridViewDataColumn FieldName="TRN_DATE" Caption="交易日" />
           <dx:GridViewDataColumn FieldName="TRN_COUNT" Caption="交易序號" />
-          <dx:GridViewDataColumn FieldName="UID" Caption="收銀員" />
           <dx:GridViewDataColumn FieldName="INVO_NO" Caption="發票號碼" />
           <dx:GridViewDataColumn FieldName="TRN_AMT" Caption="金額" />
           <dx:GridViewDataColumn FieldName="INVO_TYPE" Caption="發票狀態" />
@@ -31,7 +30,6 @@
           <DetailRow>
             <dx:ASPxGridView ID="ASPxGridView2" runat="server" DataSourceID="EntityDataSource1" KeyFieldName="SEQ">
               <Columns>
-                <dx:GridViewDataColumn FieldName="SEQ" Caption="項次" />
                 <dx:GridViewDataColumn FieldName="ITEM_NO" Caption="品號" />
                 <dx:GridViewDataColumn FieldName="ITEM_NM" Caption="品名" />
                 <dx:GridViewDataColumn FieldName="QTY" Caption="數量" />
@@ -60,7 +58,7 @@
 <dx:ASPxGridViewExporter ID="ASPxGridViewExporter1" runat="server" GridViewID="ASPxGridView1" />
 <asp:EntityDataSource ID="edsPOS_ecrdat" runat="server" ConnectionString="<%$ ConnectionStrings:ERP %>" ProviderName="<%$ ConnectionStrings:ERP.ProviderName %>"
   EntitySetName="POS_ecrdat" Select="it.ECR_NO, it.COMNO, it.DBNAME">
-  <WhereParameters><asp:Parameter Name="ECR_FLOOR" /></WhereParameters>
+  <WhereParameters></WhereParameters>
 </asp:EntityDataSource>
 <asp:EntityDataSource ID="EntityDataSource1" runat="server" ConnectionString="<%$ ConnectionStrings:ERP %>" ProviderName="<%$ ConnectionStrings:ERP.ProviderName %>"
   EntitySetName="POS_saletmpdat" Where="it.MsgId = @MsgId">

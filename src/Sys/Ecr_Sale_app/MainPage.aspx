@@ -1,1 +1,0 @@
-../../../stubs/MainPage.aspx
