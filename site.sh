@@ -28,7 +28,7 @@ http {
 CONF
 nginx -s stop 2>/dev/null || true
 sleep 1
-nginx -c /tmp/ecr-nginx.conf
+nginx -c /tmp/ecr-nginx.conf 2>/tmp/nginx.log
 until curl -s -o /dev/null http://127.0.0.1:8080/MainPage.aspx; do sleep 1; done
 echo "Open http://127.0.0.1:8080/MainPage.aspx?Sel=ECR_PosInvoQuery"
 if [ "$1" = test ]; then python3 -m pytest -q tests; fi

@@ -1,5 +1,4 @@
-// Stand-in for EntityDataSource of System.Web.Entity, which Mono lacks: an SqlDataSource on the table
-// EntitySetName that runs the Entity SQL of Select and Where, without their "it." names, as plain SQL.
+// Stand-in for System.Web.Entity's EntityDataSource, which Mono lacks: its Entity SQL runs as SQL on EntitySetName.
 namespace System.Web.UI.WebControls
 {
     public class EntityDataSource : SqlDataSource

@@ -1,5 +1,4 @@
-<%-- Stand-in for the ERP's main page and its sign-in: no password; it puts the user id in
-     Session["LoginUserId"] and opens the program Sel. --%>
+<%-- Stand-in for the ERP's main page and sign-in: no password; it sets Session["LoginUserId"] and opens Sel. --%>
 <%@ Page Language="C#" %>
 <script runat="server">
     protected void btnLOGIN_Click(object sender, EventArgs e)
@@ -10,10 +9,7 @@
 </script>
 <html>
 <head><meta charset="utf-8" /></head>
-<body>
-    <form id="form1" runat="server">
-        使用者代號 <asp:TextBox ID="txtUSERID" runat="server" />
-        <asp:Button ID="btnLOGIN" runat="server" Text="登入" OnClick="btnLOGIN_Click" />
-    </form>
-</body>
+<body><form id="form1" runat="server">
+使用者代號 <asp:TextBox ID="txtUSERID" runat="server" /> <asp:Button ID="btnLOGIN" runat="server" Text="登入" OnClick="btnLOGIN_Click" />
+</form></body>
 </html>
