@@ -1,5 +1,5 @@
 #!/bin/bash
-# "bash site.sh" starts the site on 127.0.0.1:8080; "bash site.sh test" then runs the tests against it.
+# Starts the site on 127.0.0.1:8080; "bash site.sh test" then runs the tests.
 set -e
 cd "$(dirname "$0")"
 APP=$PWD/src/Sys/Ecr_Sale_app
@@ -11,21 +11,8 @@ cp stubs/MainPage.aspx $APP/
 dotnet build -c Release -v q --nologo
 pkill -f fastcgi-mono-server4 || true
 nohup fastcgi-mono-server4 /applications=/:$APP /socket=tcp:127.0.0.1:9000 >/tmp/fastcgi-mono.log 2>&1 &
-cat > /tmp/ecr-nginx.conf <<CONF
-events {}
-http {
-  server {
-    listen 127.0.0.1:8080;
-    root $APP;
-    location / {
-      include /etc/nginx/fastcgi_params;
-      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
-      fastcgi_param PATH_INFO "";
-      fastcgi_pass 127.0.0.1:9000;
-    }
-  }
-}
-CONF
+echo "events {} http { server { listen 127.0.0.1:8080; root $APP; location / { include /etc/nginx/fastcgi_params;
+  fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name; fastcgi_pass 127.0.0.1:9000; } } }" >/tmp/ecr-nginx.conf
 nginx -s stop 2>/dev/null || true
 sleep 1
 nginx -c /tmp/ecr-nginx.conf 2>/tmp/nginx.log

@@ -47,7 +47,8 @@ public class GridViewCell : TableCell, INamingContainer { }
 public class ASPxGridView : DataBoundControl, INamingContainer, IPostBackDataHandler
 {
     List<TableRow> rows = new List<TableRow>();
-    Dictionary<GridViewDataColumn, LiteralControl> filters = new Dictionary<GridViewDataColumn, LiteralControl>();
+    GridViewDataColumn filterColumn;
+    LiteralControl filterList;
     String filter = "";
     bool rendered;
 
@@ -107,14 +108,18 @@ public class ASPxGridView : DataBoundControl, INamingContainer, IPostBackDataHan
         table.GridLines = GridLines.Both;
         Controls.Add(table);
         rows.Clear();
-        filters.Clear();
+        filterColumn = null;
         TableRow tr = AddRow(table);
         foreach (GridViewDataColumn column in Columns)
         {
-            tr.Cells.Add(new TableHeaderCell());
-            tr.Cells[tr.Cells.Count - 1].Controls.Add(new LiteralControl(column.Caption));
+            TableHeaderCell th = new TableHeaderCell();
+            tr.Cells.Add(th);
+            th.Controls.Add(new LiteralControl(column.Caption));
             if (column.Settings.AllowHeaderFilter)
-                tr.Cells[tr.Cells.Count - 1].Controls.Add(filters[column] = new LiteralControl());
+            {
+                filterColumn = column;
+                th.Controls.Add(filterList = new LiteralControl());
+            }
         }
         for (int i = 0; i < Data.Rows.Count; i++)
         {
@@ -197,16 +202,16 @@ public class ASPxGridView : DataBoundControl, INamingContainer, IPostBackDataHan
     protected override void Render(HtmlTextWriter writer)
     {
         rendered = true;
-        foreach (KeyValuePair<GridViewDataColumn, LiteralControl> item in filters)
+        if (filterColumn != null)
         {
-            ASPxGridViewHeaderFilterEventArgs e = new ASPxGridViewHeaderFilterEventArgs { Column = item.Key };
+            ASPxGridViewHeaderFilterEventArgs e = new ASPxGridViewHeaderFilterEventArgs { Column = filterColumn };
             if (HeaderFilterFillItems != null)
                 HeaderFilterFillItems(this, e);
-            item.Value.Text = "<select name=\"" + UniqueID + "\" onchange=\"this.form.submit()\"><option value=\"\">(全部)</option>";
+            filterList.Text = "<select name=\"" + UniqueID + "\" onchange=\"this.form.submit()\"><option value=\"\">(全部)</option>";
             foreach (String[] value in e.Values)
-                item.Value.Text += String.Format("<option value=\"{0}\"{1}>{2}</option>", HttpUtility.HtmlAttributeEncode(value[1]),
+                filterList.Text += String.Format("<option value=\"{0}\"{1}>{2}</option>", HttpUtility.HtmlAttributeEncode(value[1]),
                     value[1] == filter ? " selected" : "", HttpUtility.HtmlEncode(value[0]));
-            item.Value.Text += "</select>";
+            filterList.Text += "</select>";
         }
         base.Render(writer);
     }

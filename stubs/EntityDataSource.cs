@@ -3,12 +3,9 @@ namespace System.Web.UI.WebControls
 {
     public class EntityDataSource : SqlDataSource
     {
-        String entitySetName, select = "*", where = String.Empty;
+        String entitySetName, select = "*", where = "";
 
-        public EntityDataSource()
-        {
-            CancelSelectOnNullParameter = false;
-        }
+        public EntityDataSource() { CancelSelectOnNullParameter = false; }
 
         public String EntitySetName { get { return entitySetName; } set { entitySetName = value; SetSelectCommand(); } }
         public new String Select { get { return select; } set { select = value; SetSelectCommand(); } }

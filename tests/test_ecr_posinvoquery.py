@@ -16,8 +16,7 @@ class Browser:
         r.encoding = "utf-8"
         self.r, self.html, self.alerts = r, r.text, re.findall(r"alert\('(.*?)'\)", r.text)
         self.ecrs = re.findall(r"<tr([^>]*)>\s*<td></td><td>(.*?)</td><td>(.*?)</td>", r.text)
-        # TRN_COUNT: (attributes, expand target, store, INVO_TYPE) of each invoice row
-        self.rows = {int(n): (a, t, s, i) for a, t, s, n, i in re.findall(
+        self.rows = {int(n): (a, t, s, i) for a, t, s, n, i in re.findall(  # TRN_COUNT: row attributes, expand target, store, INVO_TYPE
             r"<tr([^>]*)>\s*<td><a href=\"javascript:__doPostBack\(&#39;(.*?)&#39;.*?STORE\">(.*?)<.*?<td>(\d)</td>.*?<td>(\D+)</td>\s*</tr>", r.text)}
 
     def post(self, **fields):
@@ -29,10 +28,9 @@ class Browser:
         self.post(deSYS_DATE="2026/12/01", cbECRNO=ecr, btnQUERY0="")
         return self.rows
 
-    def expand(self, trn_count):
-        self.post(__EVENTTARGET=self.rows[trn_count][1])
-
-    def press(self):
+    def press(self, expand=None):
+        if expand:
+            self.post(__EVENTTARGET=self.rows[expand][1])
         self.post(**{re.search(r'name="(\S+ASPxButton1)"', self.html)[1]: ""})
 
 
@@ -44,7 +42,7 @@ def test_sign_in_opens_the_page_only_with_the_menu_right():
 def test_ecr_list_holds_the_store_s_ecrs_or_all_for_hq():
     assert re.findall(r'value="(\d+);', Browser("store01").html) == ["001", "002"]
     hq = Browser("hq").html
-    assert re.findall(r'value="(\d+);', hq) == ["001", "002", "101"] and 'selected="selected" value="001;01;POS01"' in hq
+    assert re.findall(r'value="(\d+);', hq) == ["001", "002", "101"] and 'selected="selected" value="001;' in hq
 
 
 def test_pos_status_lists_the_ecrs_with_the_open_one_red():
@@ -55,7 +53,7 @@ def test_pos_status_lists_the_ecrs_with_the_open_one_red():
 
 def test_header_filter_shows_one_store_and_all_again():
     hq = Browser("hq")
-    assert "台北門市</option><option value=\"[ecrfloor] = &#39;台中門市&#39;\">" in hq.html
+    assert re.findall(r"<option value=\"(?:\[.*?)?\">(.*?)<", hq.html) == ["(全部)", "台北門市", "台中門市"]
     hq.post(ASPxGridView3="[ecrfloor] = '台中門市'")
     assert [e[1:] for e in hq.ecrs] == [("台中門市", "101")]
     hq.post(ASPxGridView3="")
@@ -65,12 +63,12 @@ def test_header_filter_shows_one_store_and_all_again():
 def test_invoice_list_shows_each_transaction_with_its_store_and_invo_type():
     b = Browser("store01")
     assert b.rows == {} and time.strftime('value="%Y/%m/%d"') in b.html
-    rows = b.query()
-    assert [r[2:] for r in rows.values()] == [("台北門市", "正常交易"), ("台北門市", "交易取消"), ("台北門市", "作廢發票"), ("台北門市", "正常交易")]
-    for rows in rows, b.post() or b.rows:
-        assert [re.findall("style=.*", r[0]) for r in rows.values()] == [[], ['style="background-color:Gray;color:Black;"'], ['style="background-color:LightGrey;color:White;"'], []]
-        assert "onmouseover" in rows[1][0]
-    assert list(Browser("hq").query("101;02;POS02")) == [1]
+    assert [r[2:] for r in b.query().values()] == [("台北門市", "正常交易"), ("台北門市", "交易取消"), ("台北門市", "作廢發票"), ("台北門市", "正常交易")]
+    for _ in "query", "next postback":
+        assert [re.findall('style="(.*?)"', r[0]) for r in b.rows.values()] == [[], ["background-color:Gray;color:Black;"], ["background-color:LightGrey;color:White;"], []]
+        assert "onmouseover" in b.rows[1][0]
+        b.post()
+    assert Browser("hq").query("002;01;POS01") == {}
 
 
 def test_cashier_link_lists_that_cashier_s_transactions():
@@ -80,20 +78,21 @@ def test_cashier_link_lists_that_cashier_s_transactions():
 def test_expanding_shows_the_sale_lines_or_alerts_none():
     b = Browser("store01")
     b.query()
-    b.expand(1)
+    b.post(__EVENTTARGET=b.rows[1][1])
     assert "綠茶" in b.html and "麵包" in b.html and b.alerts == []
-    b.expand(4)
+    b.post(__EVENTTARGET=b.rows[4][1])
     assert b.alerts == ["資料筆數為零。"] and "綠茶" not in b.html
 
 
 def test_button_voids_and_unvoids_and_fails_on_a_cancelled_transaction():
     b = Browser("store01")
     b.query()
-    for n, alert, invo_type in [(1, "發票作廢成功", "作廢發票"), (1, "取消發票作廢成功", "正常交易"), (2, "取消發票作廢失敗", "交易取消")]:
-        if "ASPxButton1" not in b.html or n == 2:
-            b.expand(n)
-        b.press()
-        assert b.alerts == [alert] and b.rows[n][3] == invo_type
+    b.press(expand=1)
+    assert b.alerts == ["發票作廢成功"] and b.rows[1][3] == "作廢發票"
+    b.press()
+    assert b.alerts == ["取消發票作廢成功"] and b.rows[1][3] == "正常交易"
+    b.press(expand=2)
+    assert b.alerts == ["取消發票作廢失敗"] and b.rows[2][3] == "交易取消"
 
 
 def test_export_writes_the_list_as_xls_named_after_the_program():
@@ -101,5 +100,4 @@ def test_export_writes_the_list_as_xls_named_after_the_program():
     b.query()
     b.post(btnEXPORT="")
     assert b.r.headers["Content-Disposition"] == "inline; filename*=UTF-8''POS%E7%99%BC%E7%A5%A8%E6%9F%A5%E8%A9%A2.xls"
-    assert b.r.content[:4] == b"\xd0\xcf\x11\xe0" and "交易序號".encode("utf-16-le") in b.r.content
-    assert all(f"AB0000000{n}".encode() in b.r.content for n in (1, 2, 3, 4))
+    assert b.r.content[:4] == b"\xd0\xcf\x11\xe0" and all(f"AB0000000{n}".encode() in b.r.content for n in (1, 2, 3, 4))

@@ -44,7 +44,7 @@ namespace mainlib
         public String GetTranSaleDate(String sECRNO, String sSYSDATE, Int32 iTRNCOUNT, String sCOMCODE)
         {
             String sMsgId = Guid.NewGuid().ToString("N");
-            int iRows = (int)ExecuteSql(false, "insert into POS_saletmpdat (MsgId, SEQ, ITEM_NO, ITEM_NM, QTY, AMT) select @P0, SEQ, ITEM_NO, ITEM_NM, QTY, AMT from POS_trndat"
+            int iRows = (int)ExecuteSql(false, "insert into POS_saletmpdat select @P0, SEQ, ITEM_NO, ITEM_NM, QTY, AMT from POS_trndat"
                 + " where ECR_NO = @P1 and SYS_DATE = @P2 and TRN_COUNT = @P3 and COMCODE = @P4", sMsgId, sECRNO, sSYSDATE, iTRNCOUNT, sCOMCODE);
             if (iRows == 0)
                 return String.Empty;

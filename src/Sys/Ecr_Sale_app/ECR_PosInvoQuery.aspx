@@ -20,7 +20,7 @@
      </dx:GridViewDataColumn>
      <dx:GridViewDataColumn FieldName="ECR_NO" Caption="收銀機" />
      <dx:GridViewDataColumn FieldName="SYS_DATE" Caption="營業日" />
-       <dx:GridViewDataColumn FieldName="TRN_COUNT" Caption="交易序號" />
+     <dx:GridViewDataColumn FieldName="TRN_COUNT" Caption="交易序號" />
      <dx:GridViewDataColumn FieldName="INVO_NO" Caption="發票號碼" />
      <dx:GridViewDataColumn FieldName="TRN_AMT" Caption="金額" />
      <dx:GridViewDataColumn FieldName="INVO_TYPE" Caption="發票狀態" />
@@ -29,7 +29,7 @@
      <DetailRow>
       <dx:ASPxGridView ID="ASPxGridView2" runat="server" DataSourceID="EntityDataSource1" KeyFieldName="SEQ">
        <Columns>
-           <dx:GridViewDataColumn FieldName="ITEM_NM" Caption="品名" />
+        <dx:GridViewDataColumn FieldName="ITEM_NM" Caption="品名" />
         <dx:GridViewDataColumn FieldName="QTY" Caption="數量" />
         <dx:GridViewDataColumn FieldName="AMT" Caption="金額" />
        </Columns>
