@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
-using System.Drawing;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -15,7 +14,7 @@ public enum GridViewRowType { Data }
 
 public class GridViewDataColumnSettings { public bool AllowHeaderFilter { get; set; } }
 
-public class ASPxGridViewBehaviorSettings { public bool AllowFocusedRow { get; set; } }
+public class ASPxGridViewBehaviorSettings { public bool AllowFocusedRow; }
 
 public class GridViewTemplates { public ITemplate DetailRow { get; set; } }
 
@@ -53,9 +52,7 @@ public class ASPxGridView : DataBoundControl, INamingContainer, IPostBackDataHan
     bool rendered;
 
     public String KeyFieldName { get; set; }
-    [PersistenceMode(PersistenceMode.InnerProperty)]
     public List<GridViewDataColumn> Columns { get; } = new List<GridViewDataColumn>();
-    [PersistenceMode(PersistenceMode.InnerProperty)]
     public GridViewTemplates Templates { get; } = new GridViewTemplates();
     public ASPxGridViewBehaviorSettings SettingsBehavior { get; } = new ASPxGridViewBehaviorSettings();
     public int FocusedRowIndex { get { return (int)(ViewState["Focused"] ?? -1); } set { ViewState["Focused"] = value; } }
@@ -105,7 +102,6 @@ public class ASPxGridView : DataBoundControl, INamingContainer, IPostBackDataHan
     void CreateRows(bool dataBinding)
     {
         Table table = new Table();
-        table.GridLines = GridLines.Both;
         Controls.Add(table);
         rows.Clear();
         filterColumn = null;
@@ -143,8 +139,6 @@ public class ASPxGridView : DataBoundControl, INamingContainer, IPostBackDataHan
                 if (HtmlDataCellPrepared != null)
                     HtmlDataCellPrepared(this, new ASPxGridViewTableDataCellEventArgs { DataColumn = column, VisibleIndex = i, CellValue = row[column.FieldName] });
             }
-            if (SettingsBehavior.AllowFocusedRow && i == FocusedRowIndex)
-                tr.BackColor = Color.LightSkyBlue;
             ASPxGridViewTableRowEventArgs e = new ASPxGridViewTableRowEventArgs { RowType = GridViewRowType.Data, KeyValue = row[KeyFieldName], Row = tr };
             if (HtmlRowCreated != null)
                 HtmlRowCreated(this, e);

@@ -5,6 +5,8 @@ using System.Data;
 using System.IO;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 
 namespace DevExpress.Web.ASPxEditors
 {
@@ -47,8 +49,8 @@ namespace DevExpress.Web.ASPxGridView.Export
         public void WriteXlsToResponse(String fileName, bool saveAsFile)
         {
             ASPxGridView grid = (ASPxGridView)NamingContainer.FindControl(GridViewID);
-            NPOI.HSSF.UserModel.HSSFWorkbook book = new NPOI.HSSF.UserModel.HSSFWorkbook();
-            NPOI.SS.UserModel.ISheet sheet = book.CreateSheet();
+            HSSFWorkbook book = new HSSFWorkbook();
+            ISheet sheet = book.CreateSheet();
             for (int r = -1; r < grid.Data.Rows.Count; r++)
                 for (int c = 0; c < grid.Columns.Count; c++)
                     (sheet.GetRow(r + 1) ?? sheet.CreateRow(r + 1)).CreateCell(c).SetCellValue(r < 0 ? grid.Columns[c].Caption : grid.Data.Rows[r][grid.Columns[c].FieldName].ToString());

@@ -7,9 +7,6 @@
         Response.Redirect(Request.QueryString["Sel"] + ".aspx?Sel=" + Request.QueryString["Sel"]);
     }
 </script>
-<html>
-<head><meta charset="utf-8" /></head>
-<body><form id="form1" runat="server">
+<html><head><meta charset="utf-8" /></head><body><form runat="server">
 使用者代號 <asp:TextBox ID="txtUSERID" runat="server" /> <asp:Button ID="btnLOGIN" runat="server" Text="登入" OnClick="btnLOGIN_Click" />
-</form></body>
-</html>
+</form></body></html>

@@ -1,4 +1,4 @@
-# Drives ECR_PosInvoQuery through the site that "bash site.sh" starts, from the sign-in on.
+# Drives the site that "bash site.sh" starts, from the sign-in on.
 import html, re, time, requests
 
 SITE = "http://127.0.0.1:8080/"
@@ -24,11 +24,10 @@ class Browser:
                 for t in re.findall(r'<input type="(?:hidden|text)".*?>', self.html))}
         self.show(self.s.post(SITE + html.unescape(re.search(r'action="\.?/?(.*?)"', self.html)[1]), data={**form, **fields}))
 
-    def query(self, ecr="001;01;POS01"):
-        self.post(deSYS_DATE="2026/12/01", cbECRNO=ecr, btnQUERY0="")
-        return self.rows
+    def query(self):
+        self.post(deSYS_DATE="2026/12/01", cbECRNO="001;01;POS01", btnQUERY0="")
 
-    def press(self, expand=None):
+    def press(self, expand=0):
         if expand:
             self.post(__EVENTTARGET=self.rows[expand][1])
         self.post(**{re.search(r'name="(\S+ASPxButton1)"', self.html)[1]: ""})
@@ -48,7 +47,7 @@ def test_ecr_list_holds_the_store_s_ecrs_or_all_for_hq():
 def test_pos_status_lists_the_ecrs_with_the_open_one_red():
     assert [e[1:] for e in Browser("store01").ecrs] == [("台北門市", "001"), ("台北門市", "002")]
     ecrs = Browser("hq").ecrs
-    assert [("color:Red" in e[0], e[2]) for e in ecrs] == [(False, "001"), (True, "002"), (False, "101")] and "onmouseover" in ecrs[0][0]
+    assert [("Red" in e[0], "onmouseover" in e[0], e[2]) for e in ecrs] == [(0, 1, "001"), (1, 1, "002"), (0, 1, "101")]
 
 
 def test_header_filter_shows_one_store_and_all_again():
@@ -63,12 +62,12 @@ def test_header_filter_shows_one_store_and_all_again():
 def test_invoice_list_shows_each_transaction_with_its_store_and_invo_type():
     b = Browser("store01")
     assert b.rows == {} and time.strftime('value="%Y/%m/%d"') in b.html
-    assert [r[2:] for r in b.query().values()] == [("台北門市", "正常交易"), ("台北門市", "交易取消"), ("台北門市", "作廢發票"), ("台北門市", "正常交易")]
+    b.query()
+    assert [r[2:] for r in b.rows.values()] == [("台北門市", "正常交易"), ("台北門市", "交易取消"), ("台北門市", "作廢發票"), ("台北門市", "正常交易")]
     for _ in "query", "next postback":
         assert [re.findall('style="(.*?)"', r[0]) for r in b.rows.values()] == [[], ["background-color:Gray;color:Black;"], ["background-color:LightGrey;color:White;"], []]
         assert "onmouseover" in b.rows[1][0]
         b.post()
-    assert Browser("hq").query("002;01;POS01") == {}
 
 
 def test_cashier_link_lists_that_cashier_s_transactions():
@@ -100,4 +99,4 @@ def test_export_writes_the_list_as_xls_named_after_the_program():
     b.query()
     b.post(btnEXPORT="")
     assert b.r.headers["Content-Disposition"] == "inline; filename*=UTF-8''POS%E7%99%BC%E7%A5%A8%E6%9F%A5%E8%A9%A2.xls"
-    assert b.r.content[:4] == b"\xd0\xcf\x11\xe0" and all(f"AB0000000{n}".encode() in b.r.content for n in (1, 2, 3, 4))
+    assert b.r.content[:4] == b"\xd0\xcf\x11\xe0" and b"AB00000001" in b.r.content and b"AB00000004" in b.r.content

@@ -4,14 +4,11 @@ namespace dblib
 {
     public class cPOS_NM_STORE
     {
-        public String MsgId { get; set; }
-        public String NO_STORE { get; set; }
-        public String NM_STORE { get; set; }
-        public String KEY_TEXT { get; set; }
+        public String MsgId, NO_STORE, NM_STORE, KEY_TEXT;
     }
 
     public class cSYS_PROCDAT
     {
-        public String PROC_TEXT { get; set; }
+        public String PROC_TEXT;
     }
 }

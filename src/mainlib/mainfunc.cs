@@ -44,7 +44,7 @@ namespace mainlib
         public String GetTranSaleDate(String sECRNO, String sSYSDATE, Int32 iTRNCOUNT, String sCOMCODE)
         {
             String sMsgId = Guid.NewGuid().ToString("N");
-            int iRows = (int)ExecuteSql(false, "insert into POS_saletmpdat select @P0, SEQ, ITEM_NO, ITEM_NM, QTY, AMT from POS_trndat"
+            int iRows = (int)ExecuteSql(false, "insert into POS_saletmpdat select @P0, SEQ, ITEM_NM, QTY, AMT from POS_trndat"
                 + " where ECR_NO = @P1 and SYS_DATE = @P2 and TRN_COUNT = @P3 and COMCODE = @P4", sMsgId, sECRNO, sSYSDATE, iTRNCOUNT, sCOMCODE);
             if (iRows == 0)
                 return String.Empty;
@@ -55,7 +55,7 @@ namespace mainlib
         {
             String sSql = "delete from POS_invodat where ECR_NO = @P0 and SYS_DATE = @P1 and TRN_COUNT = @P2 and COMCODE = @P3";
             if (sMode == "INSERT")
-                sSql = "insert into POS_invodat (ECR_NO, SYS_DATE, TRN_COUNT, COMCODE) values (@P0, @P1, @P2, @P3)";
+                sSql = "insert into POS_invodat values (@P0, @P1, @P2, @P3)";
             if ((int)ExecuteSql(false, sSql, sECRNO, sSYSDATE, iTRNCOUNT, sCOMCODE) > 0)
                 return 0;
             return 1;

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="ECR_PosInvoQuery" %>
 <html>
-<head runat="server"><meta charset="utf-8" /><title>POS發票查詢</title></head>
+<head><meta charset="utf-8" /><title>POS發票查詢</title></head>
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
@@ -11,7 +11,7 @@
   <dx:ASPxButton ID="btnQUERY0" runat="server" Text="查詢" OnClick="btnQUERY0_Click" />
   <dx:ASPxButton ID="btnEXPORT" runat="server" Text="匯出" OnClick="btnEXPORT_Click" />
   <asp:Panel ID="Panel2" runat="server">
-   <dx:ASPxGridView ID="ASPxGridView1" runat="server" DataSourceID="SqlDataSource1" KeyFieldName="TRN_COUNT" SettingsBehavior-AllowFocusedRow="true"
+   <dx:ASPxGridView ID="ASPxGridView1" runat="server" DataSourceID="SqlDataSource1" KeyFieldName="TRN_COUNT"
     OnHtmlRowCreated="ASPxGridView1_HtmlRowCreated" OnHtmlRowPrepared="ASPxGridView1_HtmlRowPrepared"
     OnHtmlDataCellPrepared="ASPxGridView1_HtmlDataCellPrepared" OnDetailRowExpandedChanged="ASPxGridView1_DetailRowExpandedChanged">
     <Columns>
@@ -55,7 +55,7 @@
 </dx:ASPxPageControl>
 <dx:ASPxGridViewExporter ID="ASPxGridViewExporter1" runat="server" GridViewID="ASPxGridView1" />
 <asp:EntityDataSource ID="edsPOS_ecrdat" runat="server" ConnectionString="<%$ ConnectionStrings:ERP %>" ProviderName="<%$ ConnectionStrings:ERP.ProviderName %>"
- EntitySetName="POS_ecrdat" Select="it.ECR_NO, it.COMNO, it.DBNAME">
+ EntitySetName="POS_ecrdat">
  <WhereParameters></WhereParameters>
 </asp:EntityDataSource>
 <asp:EntityDataSource ID="EntityDataSource1" runat="server" ConnectionString="<%$ ConnectionStrings:ERP %>" ProviderName="<%$ ConnectionStrings:ERP.ProviderName %>"

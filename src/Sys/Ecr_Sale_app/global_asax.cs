@@ -1,6 +1,4 @@
 namespace ASP
 {
-    public class global_asax : System.Web.HttpApplication
-    {
-    }
+    public class global_asax : System.Web.HttpApplication { }
 }
