@@ -49,7 +49,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
 
     public T FindControl<T>(String id) where T : Control
     {
-        return (T)FindControl<T>(this.Page, id);
+        return FindControl<T>(this.Page, id);
     }
 
     public static T FindControl<T>(Control startingControl, string id) where T : Control
@@ -127,10 +127,10 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
                 return;
             }
 
-            iDATE = mf.ISDBNULLT((object)Request.QueryString["DATE"]);
-            iCOMM = mf.ISDBNULLT((object)Request.QueryString["COMM"]);
-            iPOSNO = mf.ISDBNULLT((object)Request.QueryString["POSNO"]);
-            iUID = mf.ISDBNULLT((object)Request.QueryString["UID"]);
+            iDATE = mf.ISDBNULLT(Request.QueryString["DATE"]);
+            iCOMM = mf.ISDBNULLT(Request.QueryString["COMM"]);
+            iPOSNO = mf.ISDBNULLT(Request.QueryString["POSNO"]);
+            iUID = mf.ISDBNULLT(Request.QueryString["UID"]);
 
             deSYS_DATE.Date = DateTime.Now;
             if (iUser.Length > 0)
@@ -242,7 +242,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
             mainlib.mainfunc mf = new mainlib.mainfunc();
             String wMsg = mf.GetTranSaleDate(wECRNO, wSYSDATE, wTRNCOUNT, wCOMCODE);
 
-            EntityDataSource1.WhereParameters ["MsgId"].DefaultValue = wMsg.ToString();
+            EntityDataSource1.WhereParameters ["MsgId"].DefaultValue = wMsg;
             EntityDataSource1.DataBind();
             if (wMsg.Length==0)
               showAlert("資料筆數為零。");
@@ -304,7 +304,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
                 foreach (DataRow rs in dtx.Rows)
                 {
                     foreach (DataColumn column in dtx.Columns)
-                        e.AddValue(String.Format("{0}", rs[column].ToString()), String.Empty, String.Format("[ecrfloor] = '{0}'", rs[column].ToString()));
+                        e.AddValue(rs[column].ToString(), String.Empty, String.Format("[ecrfloor] = '{0}'", rs[column].ToString()));
                 }
             }
         }  
@@ -320,7 +320,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
 
             dblib.cPOS_NM_STORE ps = new dblib.cPOS_NM_STORE();
             ps.MsgId = "";
-            ps.NO_STORE = mf.ISDBNULLT((object)e.CellValue.ToString());
+            ps.NO_STORE = mf.ISDBNULLT(e.CellValue.ToString());
             ps.NM_STORE = "";
             ps.KEY_TEXT = "";
             ps = mf.GetPOS_NM_STORE(ps);
@@ -390,10 +390,10 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
         mainlib.mainfunc mf = new mainlib.mainfunc();
         String vTableTitle = String.Empty;
         dblib.cSYS_PROCDAT ss = new dblib.cSYS_PROCDAT();
-        ss = mf.GetProcText(mf.ISDBNULLT((object)Request.QueryString["Sel"]));
+        ss = mf.GetProcText(mf.ISDBNULLT(Request.QueryString["Sel"]));
         if (ss.PROC_TEXT.Length > 0)
         {
-            vTableTitle = String.Format("{0}", ss.PROC_TEXT );
+            vTableTitle = ss.PROC_TEXT;
         }
         ASPxGridViewExporter1.WriteXlsToResponse(vTableTitle, false);
     }
