@@ -146,8 +146,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
 
             cbECRNO.DataBind();
 
-            ASPxGridView thisDataGrid3;
-            thisDataGrid3 = this.FindControl<ASPxGridView>("ASPxGridView3");
+            ASPxGridView thisDataGrid3 = this.FindControl<ASPxGridView>("ASPxGridView3");
             if (thisDataGrid3 != null)
             {
                 thisDataGrid3.SettingsBehavior.AllowFocusedRow = false;
@@ -199,8 +198,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
                 mf.GetUserNO_STORE_HQ(Session["LoginUserId"].ToString());
             }
 
-            ASPxGridView thisDataGrid3;
-            thisDataGrid3 = this.FindControl<ASPxGridView>("ASPxGridView3");
+            ASPxGridView thisDataGrid3 = this.FindControl<ASPxGridView>("ASPxGridView3");
             if (thisDataGrid3 != null)
             {
                 thisDataGrid3.SettingsBehavior.AllowFocusedRow = false;
@@ -293,11 +291,9 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
         if (e.Column.FieldName == "ecrfloor")
         {
             e.Values.Clear();
-            DataView dtsb = new DataView();
-            String opsSql = "select NM_STORE from dbo.POS_storedat order by NO_STORE";
-            SqlDataSource1.SelectCommand = opsSql;
+            SqlDataSource1.SelectCommand = "select NM_STORE from dbo.POS_storedat order by NO_STORE";
             SqlDataSource1.SelectParameters.Clear();
-            dtsb = (DataView)SqlDataSource1.Select(DataSourceSelectArguments.Empty);
+            DataView dtsb = (DataView)SqlDataSource1.Select(DataSourceSelectArguments.Empty);
             if (dtsb.Count > 0)
             {
                 DataTable dtx = dtsb.ToTable();
@@ -389,8 +385,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
     {
         mainlib.mainfunc mf = new mainlib.mainfunc();
         String vTableTitle = String.Empty;
-        dblib.cSYS_PROCDAT ss = new dblib.cSYS_PROCDAT();
-        ss = mf.GetProcText(mf.ISDBNULLT(Request.QueryString["Sel"]));
+        dblib.cSYS_PROCDAT ss = mf.GetProcText(mf.ISDBNULLT(Request.QueryString["Sel"]));
         if (ss.PROC_TEXT.Length > 0)
         {
             vTableTitle = ss.PROC_TEXT;
