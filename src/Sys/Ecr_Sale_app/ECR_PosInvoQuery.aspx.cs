@@ -28,8 +28,8 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
     protected SqlDataSource SqlDataSource2;
     protected ASPxPageControl ASPxPageControl1;
 
-    private int COSNT_SUCCEED = 0;
-    private int COSNT_FAILURE = 1;
+    private int CONST_SUCCEED = 0;
+    private int CONST_FAILURE = 1;
 
     protected global::System.Web.Profile.DefaultProfile Profile
     {
@@ -88,7 +88,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
                 else
                 {
                     // Search the children of this control by calling the function 
-                    // we are currently in recursisvely. 
+                    // we are currently in recursively. 
                     ctrl = FindControl<T>(startingControl.Controls[i], id);
 
                     // If we have found the control, return it out of the 
@@ -252,13 +252,13 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
         ASPxGridView thisDataGrid = this.FindControl<ASPxGridView>("ASPxGridView1");
         if (thisDataGrid != null && e.RowType == GridViewRowType.Data)
         {
-            String iNVOTYPE = thisDataGrid.GetRowValuesByKeyValue(e.KeyValue, new string[] { "INVO_TYPE" }).ToString().Trim();
-            if (iNVOTYPE == "作廢發票")
+            String iINVOTYPE = thisDataGrid.GetRowValuesByKeyValue(e.KeyValue, new string[] { "INVO_TYPE" }).ToString().Trim();
+            if (iINVOTYPE == "作廢發票")
             {
                 e.Row.ForeColor = System.Drawing.Color.White;
                 e.Row.BackColor = System.Drawing.Color.LightGray;
             }    
-            if (iNVOTYPE == "交易取消")
+            if (iINVOTYPE == "交易取消")
             {
                 e.Row.ForeColor = System.Drawing.Color.Black;
                 e.Row.BackColor = System.Drawing.Color.Gray;
@@ -350,7 +350,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
         if (wINVOTYPE.Equals("正常交易"))
         {
             int iRtn =  mf.rtnInvoiceSave("INSERT", wECRNO, wSYSDATE, wTRNCOUNT,wCOMCODE);
-            if (iRtn == COSNT_SUCCEED)
+            if (iRtn == CONST_SUCCEED)
             {
                 showAlert("發票作廢成功"); 
             }
@@ -362,7 +362,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
         else
         {
             int iRtn = mf.rtnInvoiceSave("DELETE", wECRNO, wSYSDATE, wTRNCOUNT, wCOMCODE);
-            if (iRtn == COSNT_SUCCEED)
+            if (iRtn == CONST_SUCCEED)
             {
                 showAlert("取消發票作廢成功"); 
             }
