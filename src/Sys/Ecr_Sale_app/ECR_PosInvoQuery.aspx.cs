@@ -300,7 +300,7 @@ public class ECR_PosInvoQuery : System.Web.UI.Page, System.Web.SessionState.IReq
                 foreach (DataRow rs in dtx.Rows)
                 {
                     foreach (DataColumn column in dtx.Columns)
-                        e.AddValue(rs[column].ToString(), String.Empty, String.Format("[ecrfloor] = '{0}'", rs[column].ToString()));
+                        e.AddValue(rs[column].ToString(), String.Empty, String.Format("[ecrfloor] = '{0}'", rs[column]));
                 }
             }
         }  
